@@ -37,12 +37,12 @@ public class PXCMSenseManager
     }
 
     /// <summary>
-    /// Fails when no stream is enabled, CAMERA_FRAMES is unset, or a file can't be read as a picture.
+    /// Fails when CAMERA_FRAMES is unset or a file can't be read as a picture.
     /// </summary>
     public pxcmStatus Init()
     {
         string list = Environment.GetEnvironmentVariable("CAMERA_FRAMES");
-        if (width == 0 || string.IsNullOrEmpty(list)) return pxcmStatus.PXCM_STATUS_FAILED;
+        if (string.IsNullOrEmpty(list)) return pxcmStatus.PXCM_STATUS_FAILED;
         string[] paths = list.Split(Path.PathSeparator);
         frames = new PXCMImage[paths.Length];
         try

@@ -142,7 +142,7 @@ namespace ValreRio.Lib.Tests
             Shows(6, shown => Near(shown.GetPixel(16, 12), 0, 52, 0));
             Shows(7, shown => Near(shown.GetPixel(16, 12), 0, 0, 26));
             Shows(8, shown => Near(shown.GetPixel(16, 12), 170, 170, 170)
-                && Near(shown.GetPixel(29, 12), 254, 254, 254) | Near(shown.GetPixel(29, 12), 255, 255, 255)
+                && Near(shown.GetPixel(29, 12), 255, 255, 255)
                 && Near(shown.GetPixel(1, 12), 0, 0, 0));
         }
 
