@@ -7,7 +7,7 @@ namespace ValreRio.Lib
 {
     /// <summary>
     /// Copies whole frames into 32-bit bitmaps for the picture box; each call allocates a new
-    /// Bitmap.
+    /// Bitmap and disposes the one it replaces there.
     /// </summary>
     public class DisplayBitmap
     {
@@ -41,7 +41,7 @@ namespace ValreRio.Lib
             BD = Bmp.LockBits(Rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             Marshal.Copy(XRGB, 0, BD.Scan0, XRGB.Length);
             Bmp.UnlockBits(BD);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
         }
 
         public void CreateBitmap(ref byte[] Buf, ref PictureBox PB)
@@ -50,7 +50,7 @@ namespace ValreRio.Lib
             BD = Bmp.LockBits(Rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             Marshal.Copy(Buf, 0, BD.Scan0, Buf.Length);
             Bmp.UnlockBits(BD);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
         }
 
         public void CreateBitmap(ref byte[] S, int Ofs, ref PictureBox PB)
@@ -108,7 +108,7 @@ namespace ValreRio.Lib
             BD = Bmp.LockBits(Rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             Marshal.Copy(XRGB, 0, BD.Scan0, XRGB.Length);
             Bmp.UnlockBits(BD);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
         }
 
         public void CreateBitmap(ref double[] S, int Ofs, ref PictureBox PB)
@@ -171,7 +171,7 @@ namespace ValreRio.Lib
             BD = Bmp.LockBits(Rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             Marshal.Copy(XRGB, 0, BD.Scan0, XRGB.Length);
             Bmp.UnlockBits(BD);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
         }
 
         public void CreateBitmap(ref TALVONIAVector3[] C, ref PictureBox PB)
@@ -188,7 +188,7 @@ namespace ValreRio.Lib
             BD = Bmp.LockBits(Rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             Marshal.Copy(XRGB, 0, BD.Scan0, XRGB.Length);
             Bmp.UnlockBits(BD);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace ValreRio.Lib
         public void CreateBitmap(ref long[] Hist, ref long max, ref PictureBox PB, Color c)
         {
             Bmp = new Bitmap(Nx, Ny, PixelFormat.Format32bppRgb);
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
             Graphics g = Graphics.FromImage(PB.Image);
 
             double z = (double)Ny / (double)max;
@@ -210,6 +210,7 @@ namespace ValreRio.Lib
                 A[i].Y = (int)(Ny - Hist[i] * z);
             }
             g.DrawLines(P, A);
+            P.Dispose();
             g.Dispose();
         }
 
@@ -242,12 +243,13 @@ namespace ValreRio.Lib
                     Bmp.SetPixel(x, y, Color.FromArgb(r, g, b));
                 }
             }
-            PB.Image = Bmp;
+            using (PB.Image) PB.Image = Bmp;
             Graphics g1 = Graphics.FromImage(PB.Image);
             Pen p = new Pen(Color.White, 3.0f);
             // White axes through the centre mark where the shifted origin sits.
             g1.DrawLine(p, 0, 300, 599, 300);
             g1.DrawLine(p, 300, 0, 300, 599);
+            p.Dispose();
             g1.Dispose();
         }
     }

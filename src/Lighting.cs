@@ -106,8 +106,7 @@ namespace ValreRio.Lib
                     R.X = LengthD * Nh.X - L.X;
                     R.Y = LengthD * Nh.Y - L.Y;
                     R.Z = LengthD * Nh.Z - L.Z;
-                    // The sign is negated, so the highlight is measured against -V.
-                    LengthD = -(R.X * V.X + R.Y * V.Y + R.Z * V.Z);
+                    LengthD = R.X * V.X + R.Y * V.Y + R.Z * V.Z;
                     if (LengthD < 0.0) LengthD = 0.0;
                     // Power 5 narrows the highlight. For example, 0.8^5 is about 0.33, times 0.65
                     // gives about 0.21.

@@ -37,10 +37,9 @@ namespace ValreRio.Lib
             r01 = 0;
             r10 = 0;
             r11 = 0;
-            // The bounds use <=, so the window spans Nw+1 by Nh+1 pixels.
-            for (y = Y0; y <= Y0 + Nh; y++)
+            for (y = Y0; y < Y0 + Nh; y++)
             {
-                for (x = X0; x <= X0 + Nw; x++)
+                for (x = X0; x < X0 + Nw; x++)
                 {
                     i = x + y * Nx;
 
@@ -85,9 +84,9 @@ namespace ValreRio.Lib
 
             double M = -256;
             double m1 = 256;
-            for (y = Y0; y <= Y0 + Nh; y++)
+            for (y = Y0; y < Y0 + Nh; y++)
             {
-                for (x = X0; x <= X0 + Nw; x++)
+                for (x = X0; x < X0 + Nw; x++)
                 {
                     i = x + y * Nx;
                     st = DataC[i];

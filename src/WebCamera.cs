@@ -108,11 +108,13 @@ namespace ValreRio.Lib
             ret = SM.EnableStream(PXCMCapture.StreamType.STREAM_TYPE_COLOR, Nx, Ny, Fps);
             if (ret < pxcmStatus.PXCM_STATUS_NO_ERROR)
             {
+                SM.Dispose();
                 return false;
             }
             ret = SM.Init();
             if (ret < pxcmStatus.PXCM_STATUS_NO_ERROR)
             {
+                SM.Dispose();
                 return false;
             }
             SM.QueryCaptureManager().QueryDevice().SetMirrorMode(PXCMCapture.Device.MirrorMode.MIRROR_MODE_DISABLED);
@@ -214,7 +216,8 @@ namespace ValreRio.Lib
         }
 
         /// <summary>
-        /// Blocks until both threads have seen flag go false; a second call does nothing.
+        /// Blocks until both threads have seen flag go false, then closes the camera session; a
+        /// second call does nothing.
         /// </summary>
         public void Dispose()
         {
@@ -231,6 +234,7 @@ namespace ValreRio.Lib
                     Thread.Sleep(10);
                 }
                 processTask = null;
+                SM.Dispose();
             }
         }
 
@@ -292,10 +296,10 @@ namespace ValreRio.Lib
                     SF.EstimateCenterValueByParaboloidFunction(ref avR, ref R);
                     SF.EstimateByParaboloidFunction(ref avY, ref Y, ref V);
 
-                    // Scales Y so its brightest pixel is 255; an all-zero Y gives 255/0, infinity
-                    // times zero, and NaN pixels.
+                    // Scales Y so its brightest pixel is 255; an all-zero Y stays zero instead of
+                    // dividing by zero.
                     double m = Y.Max();
-                    double M = 255.0 / m;
+                    double M = m > 0.0 ? 255.0 / m : 0;
                     for (int i = 0; i < Nxy; i++)
                     {
                         Y[i] *= M;

@@ -1,7 +1,8 @@
 // Stand-in for the colour camera SDK's session (not the SDK itself). Its camera is the picture
 // files named in the environment variable CAMERA_FRAMES, joined by the platform's path separator:
 // each is scaled to the stream size and they are delivered in turn, round and round, one per
-// AcquireFrame, paced to the frame rate asked.
+// AcquireFrame, paced to the frame rate asked. Like a device, the camera serves one session at a
+// time: from a successful Init until that session's Dispose.
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -21,6 +22,7 @@ public class PXCMSenseManager
     Stopwatch clock = Stopwatch.StartNew();
     PXCMCapture.Sample sample = new PXCMCapture.Sample();
     PXCMCaptureManager manager = new PXCMCaptureManager();
+    static PXCMSenseManager owner;
 
     public static PXCMSenseManager CreateInstance()
     {
@@ -37,12 +39,13 @@ public class PXCMSenseManager
     }
 
     /// <summary>
-    /// Fails when CAMERA_FRAMES is unset or a file can't be read as a picture.
+    /// Fails when another session holds the camera, CAMERA_FRAMES is unset or a file can't be read
+    /// as a picture.
     /// </summary>
     public pxcmStatus Init()
     {
         string list = Environment.GetEnvironmentVariable("CAMERA_FRAMES");
-        if (string.IsNullOrEmpty(list)) return pxcmStatus.PXCM_STATUS_FAILED;
+        if (owner != null || string.IsNullOrEmpty(list)) return pxcmStatus.PXCM_STATUS_FAILED;
         string[] paths = list.Split(Path.PathSeparator);
         frames = new PXCMImage[paths.Length];
         try
@@ -56,6 +59,7 @@ public class PXCMSenseManager
         {
             return pxcmStatus.PXCM_STATUS_FAILED;
         }
+        owner = this;
         return pxcmStatus.PXCM_STATUS_NO_ERROR;
     }
 
@@ -97,5 +101,13 @@ public class PXCMSenseManager
     public void ReleaseFrame()
     {
         next = (next + 1) % frames.Length;
+    }
+
+    /// <summary>
+    /// Closes the session and frees the camera for the next one.
+    /// </summary>
+    public void Dispose()
+    {
+        if (owner == this) owner = null;
     }
 }

@@ -49,7 +49,7 @@ namespace ValreRio.Lib.Tests
                 return path;
             }).ToArray();
             Environment.SetEnvironmentVariable("CAMERA_FRAMES", string.Join(Path.PathSeparator.ToString(), paths));
-            return camera.Initialize(32, 24, 30, frame, scale, 2, 5, new Rectangle(8, 6, 16, 12));
+            return camera.Initialize(32, 24, 30, frame, scale, 2, 5, new Rectangle(8, 6, 17, 13));
         }
 
         static Func<int, int, Color> Plain(int r, int g, int b)
@@ -101,6 +101,10 @@ namespace ValreRio.Lib.Tests
             frame.Image = null;
             Thread.Sleep(200);
             Assert.Null(frame.Image);
+            // Dispose closed the session, so the camera opens again.
+            WebCamera again = new WebCamera();
+            Assert.True(again.Initialize(32, 24, 30, frame, scale, 2, 5, new Rectangle(8, 6, 17, 13)));
+            again.Dispose();
 
             ColorBar flipped = new ColorBar();
             flipped.Initialize(true);
@@ -157,9 +161,10 @@ namespace ValreRio.Lib.Tests
         public void View10ShadesTheStretchedLuma()
         {
             // A flat picture: luma 255 reads the table's last entry, red; the normal is (0, 0, 1),
-            // so diffuse light adds 0.65 * 0.577 * 255 = 95 to each band and red is capped at 255.
+            // facing the camera, so diffuse light 0.65 * 0.577 and the highlight 0.65 * 0.577^5 *
+            // 0.5 add 101 to each band and red is capped at 255.
             Start(Plain(100, 50, 20));
-            Shows(10, shown => Near(shown.GetPixel(16, 12), 255, 95, 95));
+            Shows(10, shown => Near(shown.GetPixel(16, 12), 255, 101, 101));
         }
 
         [Fact]

@@ -56,8 +56,9 @@ namespace ValreRio.Lib.Tests
         [Fact]
         public void MatchingFilterStretchesTheResidualOfTheLinearFit()
         {
-            // A = 2B + 3 + 4y, and B varies along x only, so the fit over the window is A = 2B + 13
-            // and the residual 4y - 10 runs from -6 (row 1) to 6 (row 4).
+            // A = 2B + 3 + 4y, and B varies along x only, so the fit over the window (rows 1-5, down
+            // to the last row) is A = 2B + 15. The residual 4y - 12 runs from -8 (row 1) to 4 (row
+            // 4); row 5, in the border, stays 0.
             double[] a = new double[48], b = new double[48], c = new double[48];
             for (int y = 0; y < 6; y++)
                 for (int x = 0; x < 8; x++)
@@ -66,7 +67,7 @@ namespace ValreRio.Lib.Tests
                     a[x + 8 * y] = 2 * b[x + 8 * y] + 3 + 4 * y;
                 }
             MatchingFilter filter = new MatchingFilter();
-            filter.Initialize(8, 6, 1, new Rectangle(1, 1, 5, 3));
+            filter.Initialize(8, 6, 1, new Rectangle(1, 1, 5, 5));
             filter.GetBandDifference(ref a, ref b, ref c);
 
             Assert.Equal(0, c[3 + 8 * 1], 6);
@@ -92,11 +93,11 @@ namespace ValreRio.Lib.Tests
             byte[] xrgb = new byte[48];
             lighting.PixelShader(3, 4, 3, ref normal, ref depth, ref lut, ref xrgb);
 
-            // Past the end: the last entry, red, whose red band is capped at 255; diffuse light
-            // 0.65 * 0.577 gives 95 in the other bands.
-            Assert.Equal(new byte[] { 95, 95, 255 }, new[] { xrgb[16], xrgb[17], xrgb[18] });
-            // Below 0: the first entry, light grey 211: 211 * 0.7 / 256 + 0.375 gives 242.
-            Assert.Equal(new byte[] { 242, 242, 242 }, new[] { xrgb[28], xrgb[29], xrgb[30] });
+            // Past the end: the last entry, red, whose red band is capped at 255; diffuse and
+            // specular light 0.375 + 0.021 give 101 in the other bands.
+            Assert.Equal(new byte[] { 101, 101, 255 }, new[] { xrgb[16], xrgb[17], xrgb[18] });
+            // Below 0: the first entry, light grey 211: 211 * 0.7 / 256 + 0.396 gives 248.
+            Assert.Equal(new byte[] { 248, 248, 248 }, new[] { xrgb[28], xrgb[29], xrgb[30] });
         }
 
         [Fact]
