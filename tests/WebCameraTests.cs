@@ -13,18 +13,18 @@ using Xunit;
 namespace ValreRio.Lib.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/jobs.md, through WebCamera as the example joins it: 32 x 24
-    /// pictures written here are the camera stand-in's frames (CAMERA_FRAMES), the FIFO holds 2
-    /// frames, the fit window is 5 x 5 and the matching window is columns 8-24, rows 6-18.
+    /// Start, stop and each view, through WebCamera as the example joins it: 32 x 24 pictures
+    /// written here are the camera stand-in's frames (CAMERA_FRAMES), the FIFO holds 2 frames, the
+    /// fit window is 5 x 5 and the matching window is columns 8-24, rows 6-18.
     /// </summary>
-    public class JobTests : IDisposable
+    public class WebCameraTests : IDisposable
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         WebCamera camera = new WebCamera();
         PictureBox frame = new PictureBox();
         PictureBox scale = new PictureBox();
 
-        public JobTests()
+        public WebCameraTests()
         {
             Directory.CreateDirectory(folder);
         }
