@@ -27,14 +27,14 @@ namespace ValreRio.Lib
             Camera.Y = 0;
             Camera.Z = 1;
             // After normalising, the viewer looks straight along +Z as the unit vector (0,0,1).
-            Camera = VectorNormailze(Camera);
+            Camera = VectorNormalize(Camera);
             // 光源位置(+,-,+)
             Light.X = 1;
             Light.Y = -1;
             Light.Z = 1;
             // Normalised to about (0.577,-0.577,0.577); the diffuse and reflection maths assume
             // unit vectors.
-            Light = VectorNormailze(Light);
+            Light = VectorNormalize(Light);
 
             FaceColor.R = 1.0;
             FaceColor.G = 0.0;
@@ -68,13 +68,10 @@ namespace ValreRio.Lib
             TALVONIAVector3 L = this.Light;
             // 視線ベクトール
             TALVONIAVector3 V = this.Camera;
-            // 表面の色
-            NTLRGB FaceColor1 = this.FaceColor;
             // 拡散光の色
             NTLRGB DiffuseColor1 = this.DiffuseColor;
             // 鏡面反射
             NTLRGB SpecularColor1 = this.SpecularColor;
-            double Power = this.Power;
 
             // This maps depth onto a table index. For example, depth 8.5 gives index 100.
             double w = 11.764705882352942;
@@ -131,7 +128,7 @@ namespace ValreRio.Lib
             }
         }
         // ベクトール正規化
-        private TALVONIAVector3 VectorNormailze(TALVONIAVector3 v)
+        private TALVONIAVector3 VectorNormalize(TALVONIAVector3 v)
         {
             double w = v.X * v.X + v.Y * v.Y + v.Z * v.Z;
             // A zero vector is returned unchanged instead of dividing by zero. Lengths already
