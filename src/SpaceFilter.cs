@@ -96,7 +96,7 @@ namespace ValreRio.Lib
                         {
                             for (int g = -m; g <= m; g++)
                             {
-                                v = (double)S[i1 + g + Nx * h];
+                                v = S[i1 + g + Nx * h];
                                 y += g * g * v;
                                 z += h * h * v;
                                 x += v;
@@ -130,22 +130,22 @@ namespace ValreRio.Lib
                         y = 0;
                         z1 = 0;
                         z2 = 0;
-                        double s5 = 0;
+                        double z3 = 0;
                         for (int h = -m; h <= m; h++)
                         {
                             for (int g = -m; g <= m; g++)
                             {
 
-                                v = (double)S[i1 + g + Nx * h];
+                                v = S[i1 + g + Nx * h];
                                 y += g * v;
                                 z1 += h * v;
                                 z2 += g * g * v;
-                                s5 += h * h * v;
+                                z3 += h * h * v;
                                 x += v;
                             }
                         }
 
-                        O[i1] = B31 * z2 + B32 * s5 + B33 * x;
+                        O[i1] = B31 * z2 + B32 * z3 + B33 * x;
 
                         // Negated slopes with Z = 1 give the normal of the local tilt before it is
                         // scaled to length 1.
