@@ -29,8 +29,7 @@ namespace ValreRio.Lib
             int x, y, i;
             double v, u, st;
 
-            long m = Nh * Nw;
-            m = 0;
+            long m = 0;
             double r00, r01, r10, r11;
 
             r00 = 0;
