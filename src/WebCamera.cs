@@ -298,8 +298,8 @@ namespace ValreRio.Lib
 
                     // Scales Y so its brightest pixel is 255; an all-zero Y stays zero instead of
                     // dividing by zero.
-                    double m = Y.Max();
-                    double M = m > 0.0 ? 255.0 / m : 0;
+                    double maxY = Y.Max();
+                    double M = maxY > 0.0 ? 255.0 / maxY : 0;
                     for (int i = 0; i < Nxy; i++)
                     {
                         Y[i] *= M;
