@@ -9,7 +9,7 @@ namespace ValreRio.Lib
     /// </summary>
     public class ColorBar
     {
-        public int ScaleWidth = 3001;
+        public int ScaleWidth = nColors;
         public int ScaleHeight = 10;
         public const int nColors = 3001;
 
@@ -80,7 +80,7 @@ namespace ValreRio.Lib
             float O1, R1, G1, B1;
             float OP, RP, GP, BP;
 
-            float k = 1.0f / ((float)i2 - (float)i1);
+            float k = 1.0f / (i2 - i1);
 
             O1 = C1.A;
             R1 = C1.R;

@@ -201,7 +201,7 @@ namespace ValreRio.Lib
             using (PB.Image) PB.Image = Bmp;
             Graphics g = Graphics.FromImage(PB.Image);
 
-            double z = (double)Ny / (double)max;
+            double z = (double)Ny / max;
             Point[] A = new Point[Hist.Length];
             Pen P = new Pen(c, 3.0f);
             for (int i = 0; i < Hist.Length; i++)
